@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using Microsoft.WallpaperEngine;
@@ -15,7 +16,7 @@ namespace Wallpaper.Engine.Services
     /// </summary>
     public class WallpaperService
     {
-        private static string API_WALLPAPER_API_URL = "https://bingwallpaper.microsoft.com/api/BWC/getHPImages?screenWidth={0}&screenHeight={1}&env=live";
+        private static string API_WALLPAPER_API_URL = ConfigurationManager.AppSettings["WallpaperApiUrl"] ?? "https://bingwallpaper.microsoft.com/api/BWC/getHPImages?screenWidth={0}&screenHeight={1}&env=live";
         private static readonly string WPE_API_URL = "https://go.microsoft.com/fwlink/?linkid=2172567";
         private static readonly string DEFAULT_IMAGE_FOLDER = Path.Combine(Preference.BASE_DIR, "BingWallpaper");
         private readonly WallpaperManager _manager;

@@ -73,16 +73,16 @@ namespace Wallpaper.Common.Configuration
         public static string DEFAULT_CLOCK_CONFIG_JSON = JsonConvert.SerializeObject(
             new
             {
-                ClockColorOption = DEFAULT_COLOR_OPTION,
-                ToggleAlarm = DEFAULT_ALARM_TOGGLE,
-                AlarmRepeat = DEFAULT_REPEAT_ALARM,
-                Alarms = new List<string>(),
-                AlarmHour = "6",
-                AlarmMinute = "0",
-                AlarmTime = "0",
-                ClockOpacity = DEFAULT_CLOCK_OPACITY,
-                ClockFormTop = DEFAULT_CLOCK_FORM_TOP,
-                ClockFormLeft = DEFAULT_CLOCK_FORM_LEFT
+                ColorOption = DEFAULT_COLOR_OPTION,
+                AlarmToggle = DEFAULT_ALARM_TOGGLE,
+                RepeatAlarm = DEFAULT_REPEAT_ALARM,
+                RepeatWeekdays = new List<string>(),
+                AlarmHourOption = "6",
+                AlarmMinuteOption = "0",
+                AlarmPeriodOption = "0",
+                Opacity = DEFAULT_CLOCK_OPACITY,
+                Top = DEFAULT_CLOCK_FORM_TOP,
+                Left = DEFAULT_CLOCK_FORM_LEFT
             }
         );
 
@@ -94,14 +94,14 @@ namespace Wallpaper.Common.Configuration
         public static string DEFAULT_TODO_CONFIG_JSON = JsonConvert.SerializeObject(
             new
             {
-                SavedTasks = new List<SavedTask>(),
-                SavedTodos = new List<SavedTask>(),
-                DefaultTaskHour = "07",
-                DefaultTaskMinute = "00",
-                DefaultTaskPeriod = "AM",
-                TodoOpacity = DEFAULT_TODO_OPACITY,
-                TodoFormTop = DEFAULT_TODO_FORM_TOP,
-                TodoFormLeft = DEFAULT_TODO_FORM_LEFT
+                TodoTasks = new List<SavedTask>(),
+                CompleteTasks = new List<SavedTask>(),
+                NotificationHour = "07",
+                NotificationMinute = "00",
+                NotificationPeriod = "AM",
+                Opacity = DEFAULT_TODO_OPACITY,
+                Top = DEFAULT_TODO_FORM_TOP,
+                Left = DEFAULT_TODO_FORM_LEFT
             }
         );
 

@@ -495,6 +495,7 @@ namespace Wallpaper.Widget.Clock
             alarmSection.Visibility = alarmSectionInPopup.Visibility = Visibility.Collapsed;
             Preference.Clock["AlarmToggle"] = "off";
             File.WriteAllText(Preference.DEFAULT_CLOCK_CONFIG_PATH, Preference.Clock.ToString());
+            AlarmService.CancelAlarm();
             _client.TrackEvent("Clock_AlarmCancel", _trackedProperties);
         }
 
