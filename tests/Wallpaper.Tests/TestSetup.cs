@@ -29,6 +29,7 @@ namespace Wallpaper.Tests
             Preference.DEFAULT_CLOCK_CONFIG_PATH = Path.Combine(Preference.BASE_DIR, "config_clock.json");
             Preference.DEFAULT_TODO_CONFIG_PATH = Path.Combine(Preference.BASE_DIR, "config_todo.json");
             Directory.CreateDirectory(Preference.BASE_DIR);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Preference.BASE_DIR, true);
 
             Server = new LocalServer();
             var config = Path.Combine(Preference.BASE_DIR, "app.config");

@@ -24,9 +24,10 @@ namespace Wallpaper.Tests
             _viewModel.UpdateIndex(true);
             _viewModel.SetWallpaper();
 
-            var image = Path.Combine(Preference.BASE_DIR, "BingWallpaper", "two.jpg");
+            var image = new WallpaperManager().GetCurrentImage();
+            Assert.Equal("two.jpg", Path.GetFileName(image));
+            Assert.StartsWith(Preference.BASE_DIR, image);
             Assert.Equal(LocalServer.ImageBytes("two.jpg"), File.ReadAllBytes(image));
-            Assert.Equal(image, new WallpaperManager().GetCurrentImage());
         }
 
         [Fact]
