@@ -49,7 +49,7 @@ namespace Microsoft.WIC.CommonLibs.Extensions
     public static class ServiceCollectionExtensions
     {
         /// <summary>
-        /// The connection string is kept as it is handed in; this stand-in neither decodes nor uses it.
+        /// The connection string is taken as it is handed in; this stand-in neither decodes nor uses it.
         /// </summary>
         public static IServiceCollection AddCommonLibs(this IServiceCollection serviceCollection, string telemetryConnectionString)
         {

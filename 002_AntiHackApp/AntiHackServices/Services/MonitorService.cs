@@ -156,9 +156,10 @@ namespace AntiHackServices.Services
                     _logger.LogWarning("Reverted a change to the locked files {Paths}", string.Join(", ", lockedFiles.Select(f => f.Path)));
                     RevertFiles(lockedFiles);
                 }
-                if (changedFiles.Count > lockedFiles.Count)
+                var reportedFiles = changedFiles.Except(lockedFiles).ToList();
+                if (reportedFiles.Count > 0)
                 {
-                    MonitorFileChanged?.Invoke(this, new MonitorFileChangeEventArgs(changedFiles.Where(f => !f.IsLocked).ToList()));
+                    MonitorFileChanged?.Invoke(this, new MonitorFileChangeEventArgs(reportedFiles));
                 }
             }
             finally
