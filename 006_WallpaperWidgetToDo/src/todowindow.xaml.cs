@@ -322,6 +322,11 @@ namespace Wallpaper.Widget.ToDo
             inputTextBox.Focus();
         }
 
+        private void Todo_Settings_Click(object sender, RoutedEventArgs e)
+        {
+            settingsPopup.IsOpen = true;
+        }
+
         private void Todo_Exit_Click(object sender, RoutedEventArgs e)
         {
             Hide(); //TodoWindow设置为隐藏而非关闭

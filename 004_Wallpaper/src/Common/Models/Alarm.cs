@@ -66,8 +66,9 @@ namespace Wallpaper.Common.Models
 
         private void TimerElapsed(object sender, ElapsedEventArgs e)
         {
-            if (!IsActive)
+            if (!IsActive && _repeats.Count == 0)
             {
+                // Only a one-off alarm stops; a repeating one keeps ticking for its next weekday.
                 // Elapsed runs on a thread-pool thread, so the stop and the event are marshalled
                 // to the UI dispatcher.
                 Application.Current.Dispatcher.Invoke(() =>

@@ -259,6 +259,11 @@ namespace Wallpaper.Widget.Clock
             }
         }
 
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            settingsPopup.IsOpen = true;
+        }
+
         private void Exit_Click(object sender, EventArgs e)
         {
             // The window is only hidden, not closed. Clearing the flag lets the time thread leave
