@@ -23,9 +23,9 @@ namespace AntiHackApp
             // 
             this.notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("icon.ico")));
             this.notifyIcon1.Text = "AntiHack";
-            this.notifyIcon1.Visible = false;
+            this.notifyIcon1.Visible = true;
             var contextMenu = new System.Windows.Forms.ContextMenuStrip();
-            var exitItem = new System.Windows.Forms.ToolStripMenuItem("Exit", null, (s, e) => System.Windows.Forms.Application.Exit());
+            var exitItem = new System.Windows.Forms.ToolStripMenuItem("Exit", null, (s, e) => { this.notifyIcon1.Visible = false; System.Windows.Forms.Application.Exit(); });
             contextMenu.Items.Add(exitItem);
             this.notifyIcon1.ContextMenuStrip = contextMenu;
             // 
