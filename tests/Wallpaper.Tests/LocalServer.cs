@@ -14,6 +14,7 @@ namespace Wallpaper.Tests
 
         public string BaseUrl { get; }
         public bool Failing { get; set; }
+        public bool WithoutImages { get; set; }
 
         public LocalServer()
         {
@@ -40,6 +41,10 @@ namespace Wallpaper.Tests
                 {
                     context.Response.StatusCode = 500;
                     body = Encoding.UTF8.GetBytes("failure");
+                }
+                else if (path == "/images" && WithoutImages)
+                {
+                    body = Encoding.UTF8.GetBytes("{}");
                 }
                 else if (path == "/images")
                 {

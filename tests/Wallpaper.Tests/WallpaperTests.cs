@@ -44,7 +44,7 @@ namespace Wallpaper.Tests
         }
 
         [Fact]
-        public void FailingServerGivesAnEmptyList()
+        public void FailingServerOrAnswerWithoutImagesGivesAnEmptyList()
         {
             TestSetup.Server.Failing = true;
             try
@@ -55,6 +55,17 @@ namespace Wallpaper.Tests
             finally
             {
                 TestSetup.Server.Failing = false;
+            }
+
+            TestSetup.Server.WithoutImages = true;
+            try
+            {
+                _viewModel.RefreshWallpapers();
+                Assert.Empty(_viewModel.Wallpapers);
+            }
+            finally
+            {
+                TestSetup.Server.WithoutImages = false;
             }
         }
     }

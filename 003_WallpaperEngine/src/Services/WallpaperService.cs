@@ -56,12 +56,12 @@ namespace Wallpaper.Engine.Services
                     {
                         try
                         {
-                            // Download errors are swallowed; SetBackground still runs with the
-                            // cache path.
+                            // A failed download leaves the current background as it is.
                             _apiHelper.DownloadImage(imageUrl, DEFAULT_IMAGE_FOLDER, true);
                         }
                         catch
                         {
+                            return;
                         }
                     }
                     
@@ -87,7 +87,7 @@ namespace Wallpaper.Engine.Services
                 if (success)
                 {
                     var wallpapers = JsonConvert.DeserializeObject<WallpaperModel>(response);
-                    return wallpapers.Images;
+                    return wallpapers?.Images ?? new List<BingWallpaper>();
                 }
             }
             catch
