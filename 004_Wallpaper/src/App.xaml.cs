@@ -29,10 +29,7 @@ namespace Wallpaper
             wallpapers.RefreshWallpapers();
             wallpapers.SetWallpaper();
 
-            var clock = new ClockWindow();
-            // The clock's time loop must not keep the process alive after exit.
-            clock._thread.IsBackground = true;
-            clock.Show();
+            new ClockWindow().Show();
             new TodoWindow().Show();
             new NoteWindow().Show();
 

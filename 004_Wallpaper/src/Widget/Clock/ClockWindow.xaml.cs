@@ -65,6 +65,8 @@ namespace Wallpaper.Widget.Clock
             // STA is set because the loop only reaches the UI through the dispatcher. The window's
             // own thread still owns the controls.
             _thread.SetApartmentState(ApartmentState.STA);
+            // The loop must not keep the process alive after the program has shut down.
+            _thread.IsBackground = true;
             _thread.Start();
             MouseDown += ClockWindow_MouseDown;
             MouseEnter += ClockWindow_MouseEnter;
@@ -141,10 +143,10 @@ namespace Wallpaper.Widget.Clock
 
                 foreach (var item in Preference.Clock)
                 {
-                    // Only keys that are present with a null value are repaired. Keys missing from
-                    // the file are left absent, and the later readers fall back on their
+                    // Only keys that are present with a JSON null value are repaired. Keys missing
+                    // from the file are left absent, and the later readers fall back on their
                     // TryGetValue checks.
-                    if (item.Value == null)
+                    if (item.Value.Type == JTokenType.Null)
                     {
                         switch (item.Key)
                         {
@@ -181,10 +183,13 @@ namespace Wallpaper.Widget.Clock
                             case "Opacity":
                                 Preference.Clock["Opacity"] = 0.4;
                                 break;
+
+                            default:
+                                continue;
                         }
 
-                        // This is set for any null value, including keys not listed above. The
-                        // file is then rewritten with that value still null.
+                        // This is set only for a value repaired above. A key not listed above
+                        // stays null and does not make the file be rewritten.
                         shouldSave = true;
                     }
                 }
@@ -381,10 +386,11 @@ namespace Wallpaper.Widget.Clock
 
                 // RepeatWeekdays is a JSON string holding an array of weekday characters, so it is
                 // parsed twice: once as a token and once here.
-                ArrayList weekDays = JsonConvert.DeserializeObject<ArrayList>((Preference.Clock["RepeatWeekdays"]).ToString());
+                // A missing list counts as empty.
+                ArrayList weekDays = JsonConvert.DeserializeObject<ArrayList>((Preference.Clock["RepeatWeekdays"])?.ToString() ?? "[]");
                 // A "yes" flag with an empty list is treated the same as "no", so the repeat label
                 // stays hidden.
-                if (Preference.Clock["RepeatAlarm"].ToString() == "no" || weekDays.Count == 0)
+                if (Preference.Clock["RepeatAlarm"]?.ToString() == "no" || weekDays.Count == 0)
                 {
                     repeatAlarmCheckBox.IsChecked = false;
                     repeatMonBtn.IsChecked = false;
@@ -650,7 +656,7 @@ namespace Wallpaper.Widget.Clock
             DateTime alarmTime = new(CurrentDateTime.Year, CurrentDateTime.Month, CurrentDateTime.Day, hour, minim, 0);
             // The weekday list is read back from the stored JSON string rather than taken from the
             // buttons. AlarmEditConfirm must therefore write RepeatWeekdays before it calls this.
-            AlarmService.SetAlarm(new Alarm(JsonConvert.DeserializeObject<List<string>>(Preference.Clock["RepeatWeekdays"].ToString()), alarmTime, null));
+            AlarmService.SetAlarm(new Alarm(JsonConvert.DeserializeObject<List<string>>(Preference.Clock["RepeatWeekdays"]?.ToString() ?? "[]"), alarmTime, null));
             _client.TrackEvent("Clock_AlarmSet", new Dictionary<string, string>() {
                 { "Widget", "Clock" },
                 { "Alarm", alarmTime.ToString("yyyy/MM/dd hh:mm tt") }
