@@ -88,10 +88,9 @@ namespace Wallpaper.Widget.ToDo
                 var isModified = false;
                 foreach(var item in Preference.ToDo)
                 {
-                    // Every null value sets isModified, even for keys the switch has no default
-                    // for. Such a key stays null, so the rewrite and re-read repeat for as long as
-                    // it is there.
-                    if (item.Value is null)
+                    // A JSON null is a token of type Null. Only a null that gets a default here sets
+                    // isModified; any other stays null and is not rewritten.
+                    if (item.Value.Type == JTokenType.Null)
                     {
                         switch (item.Key)
                         {
@@ -107,6 +106,8 @@ namespace Wallpaper.Widget.ToDo
                             case "Opacity":
                                 Preference.ToDo["Opacity"] = 0.4;
                                 break;
+                            default:
+                                continue;
                         }
                         isModified = true;
                     }
@@ -149,7 +150,7 @@ namespace Wallpaper.Widget.ToDo
         /// </summary>
         private void RefreshOpacity(double defaultValue)
         {
-            if (Preference.ToDo.TryGetValue("Opacity", out var el) && el != null)
+            if (Preference.ToDo.TryGetValue("Opacity", out var el) && el != null && el.Type != JTokenType.Null)
             {
                 var opacity = el.ToObject<double>();
                 TodoGrid.Opacity = opacity;

@@ -63,12 +63,15 @@ namespace Wallpaper.Tests
         {
             _viewModel.AddTaskInfo("first");
             _viewModel.AddTaskInfo("second");
+            Task("first").TaskDate = DateTime.Today.AddDays(1);
+            _viewModel.SetNotificationCommand.Execute(Task("first"));
 
             _viewModel.RemoveTaskCommand.Execute(Task("first"));
 
             Assert.Equal(new[] { "second" }, _viewModel.TodoTasks.Select(t => t.Content));
             Assert.Equal(1, _viewModel.TodoCount);
             Assert.Equal(new[] { "second" }, Saved("TodoTasks"));
+            Assert.DoesNotContain(NotificationService.GetNotifications(), n => n.GetNotificationText() == "first");
         }
 
         [Fact]
@@ -89,6 +92,9 @@ namespace Wallpaper.Tests
             Assert.Equal(tomorrow.ToString("yyyy-MM-dd") + " 03:15 PM", future.DisplayedTime);
             Assert.True(future.NotificationSet);
             Assert.Contains(NotificationService.GetNotifications(), n => n.GetNotificationText() == "future" && n.IsActive);
+            // Confirming again replaces the reminder instead of adding a second one.
+            _viewModel.SetNotificationCommand.Execute(future);
+            Assert.Single(NotificationService.GetNotifications(), n => n.GetNotificationText() == "future");
 
             var past = Task("past");
             past.TaskHour = "12";

@@ -42,6 +42,11 @@ namespace Wallpaper.Widget.ToDo.Models
             return _task.IsComplete;
         }
 
+        public bool IsFor(TaskInfo task)
+        {
+            return _task == task;
+        }
+
         public void SetExpiredClock()
         {
             _task.NotificationSet = false;

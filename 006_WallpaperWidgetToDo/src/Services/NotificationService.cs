@@ -26,6 +26,14 @@ namespace Wallpaper.Widget.ToDo.Services
             notification.Dispose();
         }
 
+        /// <summary>
+        /// Removes every notification of the task, so that it no longer reminds.
+        /// </summary>
+        public static void RemoveNotifications(TaskInfo task)
+        {
+            Notifications.FindAll(x => x.IsFor(task)).ForEach(RemoveNotification);
+        }
+
         public static void SetNotification(Notification? notification)
         {
             if (notification == null)

@@ -199,6 +199,7 @@ namespace Wallpaper.Widget.ToDo.ViewModels
 
         private void RemoveTaskInfo(TaskInfo task)
         {
+            NotificationService.RemoveNotifications(task);
             if (TodoTasks.Contains(task))
             {
                 TodoTasks.Remove(task);
@@ -266,6 +267,8 @@ namespace Wallpaper.Widget.ToDo.ViewModels
                 task.NotificationExpired = true;
             }
 
+            // The new notification replaces the one confirmed before for this task.
+            NotificationService.RemoveNotifications(task);
             NotificationService.SetNotification(new Notification(task));
             Preference.ToDo["TodoTasks"] = JToken.FromObject(TodoTasks);
             // The chosen time is stored as the default that AddTaskInfo gives the next task.
