@@ -100,7 +100,7 @@ namespace AntiHackApp
         {
             // Callers read the choice by index: 0 is block (preselected), 1 is always block and 2
             // is allow. Keep this order.
-            var checkboxes = new TaskDialogRadioButtonCollection() {
+            var radioButtons = new TaskDialogRadioButtonCollection() {
                     new TaskDialogRadioButton(){Text="阻止", Checked = true},
                     "始终阻止",
                     "允许"
@@ -110,7 +110,7 @@ namespace AntiHackApp
                 Caption = "反劫持提示",
                 Heading = warningText,
                 Icon = System.Windows.Forms.TaskDialogIcon.ShieldWarningYellowBar,
-                RadioButtons = checkboxes
+                RadioButtons = radioButtons
             };
             page.Buttons.Add(okButton);
             // Cancelling leaves the preselected option, so a dismissed dialog counts as block.
@@ -146,7 +146,7 @@ namespace AntiHackApp
                 changedApp.IsLocked = true;
                 _monitor.RevertApplicationAssociation(changedApp);
             } else { //sync up
-                _monitor.SyncUpAppLicationAssociation(changedApp);
+                _monitor.SyncUpApplicationAssociation(changedApp);
             }
         }
 

@@ -150,9 +150,9 @@ namespace Wallpaper.Widget.ToDo
         /// </summary>
         private void RefreshOpacity(double defaultValue)
         {
-            if (Preference.ToDo.TryGetValue("Opacity", out var el) && el != null && el.Type != JTokenType.Null)
+            if (Preference.ToDo.TryGetValue("Opacity", out var value) && value != null && value.Type != JTokenType.Null)
             {
-                var opacity = el.ToObject<double>();
+                var opacity = value.ToObject<double>();
                 TodoGrid.Opacity = opacity;
                 TodoOpacitySlider.Value = opacity;
                 todoOpacityValue.Text = opacity.ToString("P0");

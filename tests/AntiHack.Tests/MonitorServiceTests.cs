@@ -77,7 +77,7 @@ namespace AntiHack.Tests
                 var answer = choice();
                 if (answer == 2)
                 {
-                    monitor.SyncUpAppLicationAssociation(e.ChangedApplication);
+                    monitor.SyncUpApplicationAssociation(e.ChangedApplication);
                     return;
                 }
                 e.ChangedApplication.IsLocked = answer == 1;

@@ -95,7 +95,7 @@ namespace AntiHackServices.Services
             Save();
         }
 
-        public void SyncUpAppLicationAssociation(Models.Application application)
+        public void SyncUpApplicationAssociation(Models.Application application)
         {
             foreach (var association in application.AssociationList)
             {

@@ -65,10 +65,10 @@ namespace Wallpaper.Widget.ToDo.Models
             // Convert.ToInt64 rounds to the nearest whole second, so the check below fires only on
             // the tick whose rounded value is 0, from about -0.5 s to +0.5 s. With one-second
             // ticks that is normally a single tick.
-            long remainings = Convert.ToInt64(TimeLeft.TotalSeconds);
+            long secondsLeft = Convert.ToInt64(TimeLeft.TotalSeconds);
 
             // TotalSeconds has to equal 0 in order to invoke, however it goes from 0 to -1
-            if (remainings <= 0 && remainings > -1)
+            if (secondsLeft <= 0 && secondsLeft > -1)
             {
                 Application.Current.Dispatcher.Invoke(() => OnNotificationRaised());
             }

@@ -16,9 +16,9 @@ namespace Wallpaper.Common.Models
 
         public bool IsActive => TimeLeft.TotalSeconds > 0;
 
-        public Alarm(List<string> repeateDays, DateTime dateTime, string text)
+        public Alarm(List<string> repeatDays, DateTime dateTime, string text)
         {
-            _repeats = GetRepeatDaysOfWeek(repeateDays);
+            _repeats = GetRepeatDaysOfWeek(repeatDays);
             _dateTime = dateTime;
 
             if (string.IsNullOrEmpty(text))
@@ -77,11 +77,11 @@ namespace Wallpaper.Common.Models
                 });
             }
 
-            var actualRepetSeconds = Convert.ToInt64(TimeLeft.TotalSeconds);
+            var secondsLeft = Convert.ToInt64(TimeLeft.TotalSeconds);
 
             // After rounding to the nearest whole number, only 0 passes this test. The alarm fires
             // on the tick when the time left rounds to zero seconds.
-            if (actualRepetSeconds <= 0 && actualRepetSeconds > -1)
+            if (secondsLeft <= 0 && secondsLeft > -1)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -101,29 +101,29 @@ namespace Wallpaper.Common.Models
                 {
                     var dateAsToday = DateTime.Today.AddDays(GetNextValidDaysDiff());
                     var target = new DateTime(dateAsToday.Year, dateAsToday.Month, dateAsToday.Day, _dateTime.Hour, _dateTime.Minute, _dateTime.Second);
-                    var actualRepetSeconds = target - DateTime.Now;
+                    var timeLeft = target - DateTime.Now;
                     // A target up to one second in the past still counts as today's occurrence, so
                     // the tick that rounds to zero can still fire.
-                    if (actualRepetSeconds.TotalSeconds > -1)
+                    if (timeLeft.TotalSeconds > -1)
                     {
                         _dateTime = target;
-                        return actualRepetSeconds;
+                        return timeLeft;
                     }
 
                     // Only reached when the next valid day is today and today's time passed more
                     // than a second ago. That makes counting the days from today here equal to
                     // counting them from target.
                     target = target.AddDays(GetNextValidDaysDiff(true));
-                    actualRepetSeconds = target - DateTime.Now;
+                    timeLeft = target - DateTime.Now;
                     _dateTime = target;
-                    return actualRepetSeconds;
+                    return timeLeft;
                 }
 
                 return _dateTime - DateTime.Now;
             }
         }
 
-        private int GetNextValidDaysDiff(bool exculdeToday = false)
+        private int GetNextValidDaysDiff(bool excludeToday = false)
         {
             if (_repeats?.Count > 0)
             {
@@ -132,7 +132,7 @@ namespace Wallpaper.Common.Models
                 // today's weekday gives 7, the same day next week.
                 for (int i = 0; i <= 7; i++)
                 {
-                    if (i == 0 & exculdeToday)
+                    if (i == 0 & excludeToday)
                     {
                         continue;
                     }

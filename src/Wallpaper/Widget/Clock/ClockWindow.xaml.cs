@@ -22,8 +22,8 @@ namespace Wallpaper.Widget.Clock
         private static readonly List<string> _hourOptions = GenerateElements(1, 12);
         private static readonly List<string> _minuteOptions = GenerateElements(0, 59);
         private static readonly List<string> _periodOptions = new List<string>() { "AM", "PM" };
-        private readonly BrushConverter bc = new();
-        private readonly ColorConverter cc = new();
+        private readonly BrushConverter _brushConverter = new();
+        private readonly ColorConverter _colorConverter = new();
         public Thread _thread;
         public System.Windows.Forms.NotifyIcon _notify;
         private readonly TelemetryClient _client;
@@ -287,8 +287,8 @@ namespace Wallpaper.Widget.Clock
                 // Setting IsChecked here also raises WhiteOption_Checked, which repeats these
                 // settings and saves the file.
                 whiteOption.IsChecked = true;
-                Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)bc.ConvertFrom("#FFFFFF");
-                ClockGrid.Color = (Color)cc.ConvertFrom("#000000");
+                Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)_brushConverter.ConvertFrom("#FFFFFF");
+                ClockGrid.Color = (Color)_colorConverter.ConvertFrom("#000000");
                 alarmSvg.Visibility = Visibility.Visible;
                 alarmEditSvg.Visibility = Visibility.Visible;
                 blackAlarmSvg.Visibility = Visibility.Collapsed;
@@ -299,8 +299,8 @@ namespace Wallpaper.Widget.Clock
                 // Setting IsChecked here also raises BlackOption_Checked, which repeats these
                 // settings and saves the file.
                 blackOption.IsChecked = true;
-                Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)bc.ConvertFrom("#1B1B1B");
-                ClockGrid.Color = (Color)cc.ConvertFrom("#FFFFFF");
+                Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)_brushConverter.ConvertFrom("#1B1B1B");
+                ClockGrid.Color = (Color)_colorConverter.ConvertFrom("#FFFFFF");
                 alarmSvg.Visibility = Visibility.Collapsed;
                 alarmEditSvg.Visibility = Visibility.Collapsed;
                 blackAlarmSvg.Visibility = Visibility.Visible;
@@ -465,8 +465,8 @@ namespace Wallpaper.Widget.Clock
 
         private void WhiteOption_Checked(object sender, RoutedEventArgs e)
         {
-            Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)bc.ConvertFrom("#FFFFFF");
-            ClockGrid.Color = (Color)cc.ConvertFrom("#000000");
+            Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)_brushConverter.ConvertFrom("#FFFFFF");
+            ClockGrid.Color = (Color)_colorConverter.ConvertFrom("#000000");
             alarmSvg.Visibility = Visibility.Visible;
             alarmEditSvg.Visibility = Visibility.Visible;
             blackAlarmSvg.Visibility = Visibility.Collapsed;
@@ -478,8 +478,8 @@ namespace Wallpaper.Widget.Clock
 
         private void BlackOption_Checked(object sender, RoutedEventArgs e)
         {
-            Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)bc.ConvertFrom("#1B1B1B");
-            ClockGrid.Color = (Color)cc.ConvertFrom("#FFFFFF");
+            Period.Foreground = repeatText.Foreground = timeText.Foreground = Hour.Foreground = Minute.Foreground = (Brush)_brushConverter.ConvertFrom("#1B1B1B");
+            ClockGrid.Color = (Color)_colorConverter.ConvertFrom("#FFFFFF");
             alarmSvg.Visibility = Visibility.Collapsed;
             alarmEditSvg.Visibility = Visibility.Collapsed;
             blackAlarmSvg.Visibility = Visibility.Visible;
@@ -646,14 +646,14 @@ namespace Wallpaper.Widget.Clock
             // The hour and minute come from the combo box text, not the stored index. Index 6 in
             // the hour list reads "07", so the text is what gets used. AM 12 becomes hour 0 and PM
             // 1 to 11 gain 12. For example, "12 AM" gives 00:00 and "03 PM" gives 15:00.
-            int hour = int.Parse(hourSelector.Text), minim = int.Parse(minuteSelector.Text);
+            int hour = int.Parse(hourSelector.Text), minute = int.Parse(minuteSelector.Text);
             string period = periodSelector.Text;
             if (period == "AM" && hour == 12) hour = 0;
             if (period == "PM" && hour != 12) hour += 12;
-            DateTime CurrentDateTime = DateTime.Now;
+            DateTime now = DateTime.Now;
             // The alarm is built on today's date even if that time has already passed. Any
             // rollover to a later day or matching weekday is left to AlarmService.
-            DateTime alarmTime = new(CurrentDateTime.Year, CurrentDateTime.Month, CurrentDateTime.Day, hour, minim, 0);
+            DateTime alarmTime = new(now.Year, now.Month, now.Day, hour, minute, 0);
             // The weekday list is read back from the stored JSON string rather than taken from the
             // buttons. AlarmEditConfirm must therefore write RepeatWeekdays before it calls this.
             AlarmService.SetAlarm(new Alarm(JsonConvert.DeserializeObject<List<string>>(Preference.Clock["RepeatWeekdays"]?.ToString() ?? "[]"), alarmTime, null));
