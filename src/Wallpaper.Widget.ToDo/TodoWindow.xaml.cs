@@ -104,7 +104,7 @@ namespace Wallpaper.Widget.ToDo
                                 Preference.ToDo["NotificationPeriod"] = "AM";
                                 break;
                             case "Opacity":
-                                Preference.ToDo["Opacity"] = 0.4;
+                                Preference.ToDo["Opacity"] = Preference.DEFAULT_TODO_OPACITY;
                                 break;
                             default:
                                 continue;
@@ -118,7 +118,7 @@ namespace Wallpaper.Widget.ToDo
                 }
                 catch
                 {
-                    Preference.ToDo["Top"] = 0D;
+                    Preference.ToDo["Top"] = Preference.DEFAULT_TODO_FORM_TOP;
                     isModified = true;
                 }
                 try
@@ -127,7 +127,7 @@ namespace Wallpaper.Widget.ToDo
                 }
                 catch
                 {
-                    Preference.ToDo["Left"] = 0D;
+                    Preference.ToDo["Left"] = Preference.DEFAULT_TODO_FORM_LEFT;
                     isModified = true;
                 }
                 if (isModified)

@@ -55,7 +55,7 @@ namespace Wallpaper.Common.Configuration
         public static string DEFAULT_WALLPAPER_CONFIG_JSON = JsonConvert.SerializeObject(
             new
             {
-                ToggleWallpaper = false,
+                ToggleWallpaper = DEFAULT_WALLPAPER_TOGGLE,
                 SavedWallpapers = new List<SavedWallpaper>()
             }
         );

@@ -151,11 +151,11 @@ namespace Wallpaper.Widget.Clock
                         switch (item.Key)
                         {
                             case "AlarmToggle":
-                                Preference.Clock["AlarmToggle"] = "off";
+                                Preference.Clock["AlarmToggle"] = Preference.DEFAULT_ALARM_TOGGLE;
                                 break;
 
                             case "RepeatAlarm":
-                                Preference.Clock["RepeatAlarm"] = "no";
+                                Preference.Clock["RepeatAlarm"] = Preference.DEFAULT_REPEAT_ALARM;
                                 break;
 
                             case "RepeatWeekdays":
@@ -177,11 +177,11 @@ namespace Wallpaper.Widget.Clock
                                 break;
 
                             case "ColorOption":
-                                Preference.Clock["ColorOption"] = "white";
+                                Preference.Clock["ColorOption"] = Preference.DEFAULT_COLOR_OPTION;
                                 break;
 
                             case "Opacity":
-                                Preference.Clock["Opacity"] = 0.4;
+                                Preference.Clock["Opacity"] = Preference.DEFAULT_CLOCK_OPACITY;
                                 break;
 
                             default:
@@ -201,7 +201,7 @@ namespace Wallpaper.Widget.Clock
                 }
                 catch
                 {
-                    Preference.Clock["Top"] = 0d;
+                    Preference.Clock["Top"] = Preference.DEFAULT_CLOCK_FORM_TOP;
                     shouldSave = true;
                 }
 
@@ -211,7 +211,7 @@ namespace Wallpaper.Widget.Clock
                 }
                 catch
                 {
-                    Preference.Clock["Left"] = 0d;
+                    Preference.Clock["Left"] = Preference.DEFAULT_CLOCK_FORM_LEFT;
                     shouldSave = true;
                 }
 
