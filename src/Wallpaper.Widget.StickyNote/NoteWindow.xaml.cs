@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace Wallpaper.Widget.StickyNote
 {
-	public partial class NoteWindow : Window, IComponentConnector
+	public partial class NoteWindow : Window
 	{
 		public NoteWindow()
 		{

@@ -10,7 +10,7 @@ namespace Wallpaper.Common.Extensions
     public static class IocExtensions
     {
 
-        #region For dependecy injection
+        #region For dependency injection
 
         /// <summary>
         /// Registers the common services of the application in the existing service container.

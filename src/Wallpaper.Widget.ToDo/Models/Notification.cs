@@ -20,9 +20,7 @@ namespace Wallpaper.Widget.ToDo.Models
         public Notification(TaskInfo task)
         {
             _task = task;
-            _timer = new Timer(1000)
-            {
-            };
+            _timer = new Timer(1000);
             _timer.Start();
             _timer.Elapsed += TimerElapsed;
         }

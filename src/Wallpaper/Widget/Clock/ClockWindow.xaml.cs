@@ -59,8 +59,8 @@ namespace Wallpaper.Widget.Clock
             IsCurrentWinOpen = true;
             // ReadConfig has already replaced unparsable Top and Left values with 0, so these
             // parses are expected to succeed.
-            Left = double.Parse((Preference.Clock["Left"]).ToString());
-            Top = double.Parse((Preference.Clock["Top"]).ToString());
+            Left = double.Parse(Preference.Clock["Left"].ToString());
+            Top = double.Parse(Preference.Clock["Top"].ToString());
             _thread = new Thread(SetTime);
             // STA is set because the loop only reaches the UI through the dispatcher. The window's
             // own thread still owns the controls.
@@ -387,7 +387,7 @@ namespace Wallpaper.Widget.Clock
                 // RepeatWeekdays is a JSON string holding an array of weekday characters, so it is
                 // parsed twice: once as a token and once here.
                 // A missing list counts as empty.
-                ArrayList weekDays = JsonConvert.DeserializeObject<ArrayList>((Preference.Clock["RepeatWeekdays"])?.ToString() ?? "[]");
+                ArrayList weekDays = JsonConvert.DeserializeObject<ArrayList>(Preference.Clock["RepeatWeekdays"]?.ToString() ?? "[]");
                 // A "yes" flag with an empty list is treated the same as "no", so the repeat label
                 // stays hidden.
                 if (Preference.Clock["RepeatAlarm"]?.ToString() == "no" || weekDays.Count == 0)
